@@ -4,7 +4,6 @@ using EntityStates;
 using CalraTec.Achievements;
 using CalraTec.Skills;
 using CalraTec.Tools;
-using MonoMod.RuntimeDetour;
 using R2API;
 using R2API.Utils;
 using RoR2;

@@ -10,7 +10,6 @@ using RoR2.Skills;
 using System;
 using UnityEngine;
 using static BepInEx.BepInDependency;
-using static EntityStates.GenericBulletBaseState;
 using static RoR2.BulletAttack;
 
 namespace CalraTec

@@ -2,7 +2,6 @@ using R2API;
 using RoR2;
 
 using RoR2.Achievements;
-using RoR2.Stats;
 using System;
 using UnityEngine;
 
