@@ -70,6 +70,28 @@ namespace CalraTec.Tests
 
         public static void Aim(CharacterBody body, Vector3 at) => body.inputBank.aimDirection = (at - body.transform.position).normalized;
 
+        /// <summary>The bullets fired while playing, with the time each was fired.</summary>
+        public static List<(float time, BulletAttack bullet)> Bullets(Action play)
+        {
+            var bullets = new List<(float, BulletAttack)>();
+            On.RoR2.BulletAttack.hook_Fire watch = (orig, self) => { orig(self); bullets.Add((Time.fixedTime, self)); };
+            On.RoR2.BulletAttack.Fire += watch;
+            try { play(); }
+            finally { On.RoR2.BulletAttack.Fire -= watch; }
+            return bullets;
+        }
+
+        /// <summary>The hits taken while playing, as they were dealt.</summary>
+        public static List<(HealthComponent victim, DamageInfo hit)> Hits(Action play)
+        {
+            var hits = new List<(HealthComponent, DamageInfo)>();
+            On.RoR2.HealthComponent.hook_TakeDamage watch = (orig, self, damageInfo) => { hits.Add((self, damageInfo)); orig(self, damageInfo); };
+            On.RoR2.HealthComponent.TakeDamage += watch;
+            try { play(); }
+            finally { On.RoR2.HealthComponent.TakeDamage -= watch; }
+            return hits;
+        }
+
         public static void Clear()
         {
             foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
