@@ -10,7 +10,10 @@ namespace CalraTec.Tests
     {
         private const string CommandoBody = "prefabs/characterbodies/CommandoBody";
         private static readonly Vector3 origin = new Vector3(0, 1, 0);
-        private readonly LocalUser user = LocalUserManager.AddUser(new UserProfile());
+        private readonly LocalUser user;
+
+        /// <summary>Signs a new user in once the plugin is loaded, so the user tracks its achievements.</summary>
+        public AchievementTests() => user = LocalUserManager.AddUser(new UserProfile());
 
         /// <summary>Starts a run on the scene, then spawns the user's Commando in it.</summary>
         private CharacterBody Play(string scene = "golemplains", int stagesCleared = 0)
