@@ -360,7 +360,7 @@ namespace RoR2
     public class InputBankTest : MonoBehaviour
     {
         public struct ButtonState { public bool down; }
-        public ButtonState skill1, skill2, skill3, skill4, jump;
+        public ButtonState skill1, skill2, skill3, skill4;
         public Vector3 moveVector;
         public Vector3 aimDirection = Vector3.forward;
         public Vector3 aimOrigin => transform.position;

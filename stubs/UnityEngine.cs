@@ -24,11 +24,8 @@ namespace UnityEngine
             return copy;
         }
 
-        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
-        {
-            var copy = original.Copy(original.name + "(Clone)", true, position, rotation);
-            return copy;
-        }
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) =>
+            original.Copy(original.name + "(Clone)", true, position, rotation);
 
         public static void Destroy(Object o)
         {
@@ -177,8 +174,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component { public bool enabled = true; }
-    public class MonoBehaviour : Behaviour { }
+    public class MonoBehaviour : Component { }
 
     public class Transform : Component
     {
@@ -187,8 +183,6 @@ namespace UnityEngine
         public Quaternion rotation = Quaternion.identity;
         public Transform parent;
         internal List<Transform> children = new List<Transform>();
-
-        public Vector3 forward => rotation * Vector3.forward;
 
         public void SetParent(Transform newParent)
         {
@@ -201,7 +195,7 @@ namespace UnityEngine
     }
 
     public class Sprite : Object { }
-    public class Animator : Behaviour { }
+    public class Animator : Component { }
 
     public class Material : Object
     {
@@ -249,7 +243,6 @@ namespace UnityEngine
     {
         public static float fixedTime;
         public static float fixedDeltaTime = 0.02f;
-        public static float time => fixedTime;
     }
 
     public static class Random
@@ -264,8 +257,6 @@ namespace UnityEngine
         public const float Infinity = float.PositiveInfinity;
         public static int Min(int a, int b) => Math.Min(a, b);
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static float Clamp01(float f) => f < 0f ? 0f : f > 1f ? 1f : f;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
@@ -278,7 +269,6 @@ namespace UnityEngine
 
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
-        public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 forward => new Vector3(0, 0, 1);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -309,7 +299,6 @@ namespace UnityEngine
         internal Vector3 facing;
         public static Quaternion identity => new Quaternion { facing = Vector3.forward };
         public static Quaternion LookRotation(Vector3 forward) => new Quaternion { facing = forward.normalized };
-        public static Vector3 operator *(Quaternion q, Vector3 v) => q.facing == Vector3.zero ? v : q.facing * v.magnitude;
     }
 
     public struct Color
@@ -353,7 +342,7 @@ namespace UnityEngine
             Time.fixedDeltaTime = step;
             Time.fixedTime += step;
             foreach (var c in live.ToArray())
-                if (c && !(c is Behaviour b && !b.enabled)) Component.Call(c, "FixedUpdate");
+                if (c) Component.Call(c, "FixedUpdate");
         }
     }
 
