@@ -9,7 +9,6 @@ namespace CalraTec.Tests
     public class AchievementTests : GameTest
     {
         private const string CommandoBody = "prefabs/characterbodies/CommandoBody";
-        private static readonly Vector3 origin = new Vector3(0, 1, 0);
         private readonly LocalUser user;
 
         /// <summary>Signs a new user in once the plugin is loaded, so the user tracks its achievements.</summary>
@@ -23,7 +22,7 @@ namespace CalraTec.Tests
             var run = new GameObject("Run").AddComponent<Run>();
             run.stageClearCount = stagesCleared;
             SceneCatalog.mostRecentSceneDef = SceneCatalog.GetSceneDefFromSceneName(scene);
-            return master.SpawnBody(origin, Quaternion.identity);
+            return master.SpawnBody(World.Origin, Quaternion.identity);
         }
 
         /// <summary>Whether a new run lets the user's Commando start with the chosen skill.</summary>
@@ -32,7 +31,7 @@ namespace CalraTec.Tests
             var master = World.Master(CommandoBody, TeamIndex.Player, skillName);
             user.SetMaster(master);
             var run = new GameObject("Run").AddComponent<Run>();
-            var body = master.SpawnBody(origin + new Vector3(0, 0, -500), Quaternion.identity);
+            var body = master.SpawnBody(World.Origin + new Vector3(0, 0, -500), Quaternion.identity);
             Object.Destroy(run.gameObject);
             return body.GetComponentsInChildren<GenericSkill>().Any(s => s.skillDef.skillName == skillName);
         }
@@ -86,9 +85,9 @@ namespace CalraTec.Tests
         public void JustAYoungGunNeedsAnEnemyCommandoKilled()
         {
             var body = Play();
-            World.Enemy(origin + new Vector3(0, 0, 10)).healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 1000f });
+            World.Enemy(World.Origin + new Vector3(0, 0, 10)).healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 1000f });
             Assert.False(Granted(FMCBase.AdrUnlockDef));
-            World.Enemy(origin + new Vector3(0, 0, 10), CommandoBody).healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 1000f });
+            World.Enemy(World.Origin + new Vector3(0, 0, 10), CommandoBody).healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 1000f });
             Assert.True(Granted(FMCBase.AdrUnlockDef));
             Assert.True(Choosable(user, "FMC_PASSIVE_ADRENALINE"));
         }

@@ -10,16 +10,14 @@ namespace CalraTec.Tests
     /// <summary>The skill variants that the plugin adds.</summary>
     public class ModdedSkillTests : GameTest
     {
-        private static readonly Vector3 origin = new Vector3(0, 1, 0);
-
         private static ProjectileController[] Spawned(CharacterBody owner) =>
             Object.FindObjectsOfType<ProjectileController>().Where(p => p.owner == owner.gameObject).ToArray();
 
         [Fact]
         public void HeavyTapShootsTwiceAt170PercentFromSixStocksRefilledTogether()
         {
-            var commando = World.Commando(origin, "COMMANDO_PRIMARY_ALT1_NAME");
-            var enemy = World.Enemy(origin + new Vector3(0, 0, 20));
+            var commando = World.Commando(World.Origin, "COMMANDO_PRIMARY_ALT1_NAME");
+            var enemy = World.Enemy(World.Origin + new Vector3(0, 0, 20));
             var tap = commando.skillLocator.primary;
             var weapon = EntityStateMachine.FindByCustomName(commando.gameObject, "Weapon");
             for (int i = 0; i < 6; i++)
@@ -34,8 +32,8 @@ namespace CalraTec.Tests
             World.Run(0.2f);
             Assert.Equal(6, tap.stock);
 
-            var fast = World.Commando(origin + new Vector3(20, 0, 0), "COMMANDO_PRIMARY_ALT1_NAME");
-            var fastTarget = World.Enemy(origin + new Vector3(20, 0, 20));
+            var fast = World.Commando(World.Origin + new Vector3(20, 0, 0), "COMMANDO_PRIMARY_ALT1_NAME");
+            var fastTarget = World.Enemy(World.Origin + new Vector3(20, 0, 20));
             fast.baseAttackSpeed = 2f;
             fast.RecalculateStats();
             Assert.True(fast.skillLocator.primary.ExecuteIfReady());
@@ -46,8 +44,8 @@ namespace CalraTec.Tests
         [Fact]
         public void LegacyHeavyTapShootsTwiceAt130Percent()
         {
-            var commando = World.Commando(origin);
-            var enemy = World.Enemy(origin + new Vector3(0, 0, 20));
+            var commando = World.Commando(World.Origin);
+            var enemy = World.Enemy(World.Origin + new Vector3(0, 0, 20));
             EntityStateMachine.FindByCustomName(commando.gameObject, "Weapon").SetState(new HeavyPistol());
             World.Run(0.6f);
             Assert.Equal(2 * 1.3f * 12f, World.Lost(enemy), 3);
@@ -56,7 +54,7 @@ namespace CalraTec.Tests
         [Fact]
         public void PlasmaTapHitsTheLineWithin30AndArcsNearTheWorldHit()
         {
-            var commando = World.Commando(origin, "COMMANDO_PRIMARY_ALT2_NAME");
+            var commando = World.Commando(World.Origin, "COMMANDO_PRIMARY_ALT2_NAME");
             var onLine = World.Enemy(new Vector3(0, 0.5f, 20));
             var pastRange = World.Enemy(new Vector3(0, 0.125f, 35));
             var nearGround = World.Enemy(new Vector3(3, 0, 40));
@@ -71,7 +69,7 @@ namespace CalraTec.Tests
         [Fact]
         public void PhaseMissileFiresThreeToSixStunningMissilesByCharge()
         {
-            var commando = World.Commando(origin, "COMMANDO_SECONDARY_ALT2_NAME");
+            var commando = World.Commando(World.Origin, "COMMANDO_SECONDARY_ALT2_NAME");
             var secondary = commando.skillLocator.secondary;
             Assert.True(secondary.ExecuteIfReady());
             World.Run(1f);
@@ -94,14 +92,14 @@ namespace CalraTec.Tests
         [Fact]
         public void MiniFlamethrowerDeals720PercentCloseMoreWithAttackSpeedAndPushesBackInTheAir()
         {
-            var commando = World.Commando(origin, "COMMANDO_SECONDARY_ALT3_NAME");
-            var close = World.Enemy(origin + new Vector3(0, 0, 5));
-            var far = World.Enemy(origin + new Vector3(0, 0, 30));
-            var fast = World.Commando(origin + new Vector3(20, 0, 0), "COMMANDO_SECONDARY_ALT3_NAME");
-            var fastTarget = World.Enemy(origin + new Vector3(20, 0, 5));
+            var commando = World.Commando(World.Origin, "COMMANDO_SECONDARY_ALT3_NAME");
+            var close = World.Enemy(World.Origin + new Vector3(0, 0, 5));
+            var far = World.Enemy(World.Origin + new Vector3(0, 0, 30));
+            var fast = World.Commando(World.Origin + new Vector3(20, 0, 0), "COMMANDO_SECONDARY_ALT3_NAME");
+            var fastTarget = World.Enemy(World.Origin + new Vector3(20, 0, 5));
             fast.baseAttackSpeed = 2f;
             fast.RecalculateStats();
-            var flyer = World.Commando(origin + new Vector3(-20, 0, 0), "COMMANDO_SECONDARY_ALT3_NAME");
+            var flyer = World.Commando(World.Origin + new Vector3(-20, 0, 0), "COMMANDO_SECONDARY_ALT3_NAME");
             flyer.characterMotor.isGrounded = false;
             foreach (var body in new[] { commando, fast, flyer }) Assert.True(body.skillLocator.secondary.ExecuteIfReady());
             World.Run(1.3f);
@@ -115,8 +113,8 @@ namespace CalraTec.Tests
         [Fact]
         public void FlameScorchesACommandosTargetFor2Point5SecondsOnly()
         {
-            var commando = World.Commando(origin, "COMMANDO_SECONDARY_ALT3_NAME");
-            var enemy = World.Enemy(origin + new Vector3(0, 0, 5));
+            var commando = World.Commando(World.Origin, "COMMANDO_SECONDARY_ALT3_NAME");
+            var enemy = World.Enemy(World.Origin + new Vector3(0, 0, 5));
             float armor = enemy.armor;
             Assert.True(commando.skillLocator.secondary.ExecuteIfReady());
             World.Run(0.05f);
@@ -128,7 +126,7 @@ namespace CalraTec.Tests
             Assert.False(enemy.HasBuff(FMCBase.scorchDebuff));
             Assert.Equal(armor, enemy.armor);
 
-            var other = World.Enemy(origin + new Vector3(50, 0, 0));
+            var other = World.Enemy(World.Origin + new Vector3(50, 0, 0));
             other.healthComponent.TakeDamage(new DamageInfo { attacker = enemy.gameObject, damage = 1f, damageType = DamageType.BonusToLowHealth });
             Assert.False(other.HasBuff(FMCBase.scorchDebuff));
         }
@@ -136,12 +134,12 @@ namespace CalraTec.Tests
         [Fact]
         public void SweepBarrageSeeksEnemiesInFrontOrFiresAhead()
         {
-            var commando = World.Commando(origin, "COMMANDO_SPECIAL_CONFG_NAME");
-            var front = new[] { World.Enemy(origin + new Vector3(-5, 0, 15)), World.Enemy(origin + new Vector3(0, 0, 20)), World.Enemy(origin + new Vector3(5, 0, 15)) };
-            var behind = World.Enemy(origin + new Vector3(0, 0, -10));
-            var alone = World.Commando(origin + new Vector3(100, 0, 0), "COMMANDO_SPECIAL_CONFG_NAME");
-            World.Enemy(origin + new Vector3(100, 0, -10));
-            var fast = World.Commando(origin + new Vector3(200, 0, 0), "COMMANDO_SPECIAL_CONFG_NAME");
+            var commando = World.Commando(World.Origin, "COMMANDO_SPECIAL_CONFG_NAME");
+            var front = new[] { World.Enemy(World.Origin + new Vector3(-5, 0, 15)), World.Enemy(World.Origin + new Vector3(0, 0, 20)), World.Enemy(World.Origin + new Vector3(5, 0, 15)) };
+            var behind = World.Enemy(World.Origin + new Vector3(0, 0, -10));
+            var alone = World.Commando(World.Origin + new Vector3(100, 0, 0), "COMMANDO_SPECIAL_CONFG_NAME");
+            World.Enemy(World.Origin + new Vector3(100, 0, -10));
+            var fast = World.Commando(World.Origin + new Vector3(200, 0, 0), "COMMANDO_SPECIAL_CONFG_NAME");
             fast.baseAttackSpeed = 2f;
             fast.RecalculateStats();
 
@@ -161,7 +159,7 @@ namespace CalraTec.Tests
         [Fact]
         public void SparkChaserFiresOneOrbAt600Percent()
         {
-            var commando = World.Commando(origin, "COMMANDO_SPECIAL_ALT2_NAME");
+            var commando = World.Commando(World.Origin, "COMMANDO_SPECIAL_ALT2_NAME");
             Assert.True(commando.skillLocator.special.ExecuteIfReady());
             var orb = Spawned(commando).Single();
             Assert.Equal("commandoPlasmaOrb(Clone)", orb.gameObject.name);

@@ -8,13 +8,11 @@ namespace CalraTec.Tests
     /// <summary>The passive slot: Military Training (Collector) and Second Wind.</summary>
     public class PassiveTests : GameTest
     {
-        private static readonly Vector3 origin = new Vector3(0, 1, 0);
-
         [Fact]
         public void MilitaryTrainingRaisesLevelStats()
         {
-            var collector = World.Commando(origin);
-            var secondWind = World.Commando(origin + new Vector3(50, 0, 0), "FMC_PASSIVE_ADRENALINE");
+            var collector = World.Commando(World.Origin);
+            var secondWind = World.Commando(World.Origin + new Vector3(50, 0, 0), "FMC_PASSIVE_ADRENALINE");
             foreach (var body in new[] { collector, secondWind })
             {
                 body.level = 3f;
@@ -30,7 +28,7 @@ namespace CalraTec.Tests
         [Fact]
         public void SecondWindSpeedsUpBelowHalfHealthAndDoublesBelowAQuarter()
         {
-            var body = World.Commando(origin, "FMC_PASSIVE_ADRENALINE");
+            var body = World.Commando(World.Origin, "FMC_PASSIVE_ADRENALINE");
             var model = body.GetComponentsInChildren<CharacterModel>().Single();
             body.healthComponent.health = body.maxHealth * 0.4f;
             World.Run(2 * World.Step);

@@ -10,13 +10,11 @@ namespace CalraTec.Tests
     /// <summary>The game's own Commando skills, as the plugin reworks them.</summary>
     public class VanillaSkillTests : GameTest
     {
-        private static readonly Vector3 origin = new Vector3(0, 1, 0);
-
         [Fact]
         public void DoubleTapReachesFarWithoutMinimumSpread()
         {
-            var commando = World.Commando(origin);
-            var far = World.Enemy(origin + new Vector3(0, 0, 150));
+            var commando = World.Commando(World.Origin);
+            var far = World.Enemy(World.Origin + new Vector3(0, 0, 150));
             var bullets = World.Bullets(() => Assert.True(commando.skillLocator.primary.ExecuteIfReady()));
             Assert.Equal(160f, bullets.Single().bullet.maxDistance);
             Assert.Equal(0f, bullets.Single().bullet.minSpread);
@@ -28,7 +26,7 @@ namespace CalraTec.Tests
         [Fact]
         public void PhaseRoundIsDoubledAt400PercentWithoutChaining()
         {
-            var commando = World.Commando(origin);
+            var commando = World.Commando(World.Origin);
             Assert.True(commando.skillLocator.secondary.ExecuteIfReady());
             var round = Object.FindObjectsOfType<ProjectileController>().Single(p => p.owner == commando.gameObject);
             Assert.Equal(new Vector3(2, 2, 2), round.transform.localScale);
@@ -43,8 +41,8 @@ namespace CalraTec.Tests
         [Fact]
         public void PhaseBlastHitsFor175PercentWithMoreForceOnTheSecondBlast()
         {
-            var commando = World.Commando(origin, "COMMANDO_SECONDARY_ALT1_NAME");
-            var enemy = World.Enemy(origin + new Vector3(0, 0, 5));
+            var commando = World.Commando(World.Origin, "COMMANDO_SECONDARY_ALT1_NAME");
+            var enemy = World.Enemy(World.Origin + new Vector3(0, 0, 5));
             var bullets = World.Bullets(() =>
             {
                 Assert.True(commando.skillLocator.secondary.ExecuteIfReady());
@@ -58,7 +56,7 @@ namespace CalraTec.Tests
         [Fact]
         public void SuppressiveFireShoots12BulletsAndStuns()
         {
-            var commando = World.Commando(origin);
+            var commando = World.Commando(World.Origin);
             var barrage = commando.skillLocator.special;
             var bullets = World.Bullets(() =>
             {
@@ -92,9 +90,9 @@ namespace CalraTec.Tests
         [Fact]
         public void TacticalDiveArmorsTwiceAndStunsOnlyAdjacentEnemies()
         {
-            var commando = World.Commando(origin);
-            var near = World.Enemy(origin + new Vector3(1, 0, 0));
-            World.Enemy(origin + new Vector3(10, 0, 0));
+            var commando = World.Commando(World.Origin);
+            var near = World.Enemy(World.Origin + new Vector3(1, 0, 0));
+            World.Enemy(World.Origin + new Vector3(10, 0, 0));
             var dive = commando.skillLocator.utility;
             float armor = commando.armor;
             var hits = World.Hits(() => Assert.True(dive.ExecuteIfReady()));
@@ -103,7 +101,7 @@ namespace CalraTec.Tests
             World.Run(World.Step);
             Assert.Equal(armor + 100f, commando.armor);
             World.Run(0.1f);
-            Assert.True(commando.transform.position.z > origin.z);
+            Assert.True(commando.transform.position.z > World.Origin.z);
             World.Run(0.3f);
             Assert.Equal(armor, commando.armor);
             Assert.True(dive.ExecuteIfReady());
@@ -116,16 +114,16 @@ namespace CalraTec.Tests
         [Fact]
         public void TacticalSlideSlidesWithArmorOrJumpsWhileFiring()
         {
-            var slider = World.Commando(origin, "COMMANDO_UTILITY_ALT_NAME");
+            var slider = World.Commando(World.Origin, "COMMANDO_UTILITY_ALT_NAME");
             Assert.True(slider.skillLocator.utility.ExecuteIfReady());
             Assert.True(slider.skillLocator.primary.ExecuteIfReady());
             World.Run(0.1f);
             Assert.True(slider.HasBuff(FMCBase.rollBuff));
-            Assert.True(slider.transform.position.z > origin.z);
+            Assert.True(slider.transform.position.z > World.Origin.z);
             World.Run(1f);
             Assert.False(slider.HasBuff(FMCBase.rollBuff));
 
-            var jumper = World.Commando(origin, "COMMANDO_UTILITY_ALT_NAME");
+            var jumper = World.Commando(World.Origin, "COMMANDO_UTILITY_ALT_NAME");
             jumper.characterMotor.isGrounded = false;
             Assert.True(jumper.skillLocator.utility.ExecuteIfReady());
             Assert.Equal(1.2f * jumper.jumpPower, jumper.characterMotor.velocity.y);
@@ -138,8 +136,8 @@ namespace CalraTec.Tests
         private static void DiveWithInvincibilityWithoutStun()
         {
             World.Load("[Vanilla]", "Tactical Dive Invincibility? = true", "Tactical Dive Stun = false");
-            var commando = World.Commando(origin);
-            var near = World.Enemy(origin + new Vector3(1, 0, 0));
+            var commando = World.Commando(World.Origin);
+            var near = World.Enemy(World.Origin + new Vector3(1, 0, 0));
             float armor = commando.armor;
             Assert.Empty(World.Hits(() => commando.skillLocator.utility.ExecuteIfReady()));
             World.Run(World.Step);
@@ -157,7 +155,7 @@ namespace CalraTec.Tests
         private static void GameSlideWithArmor()
         {
             World.Load("[Vanilla]", "Tactical Slide Fix = false", "Tactical Slide Armor? = true");
-            var commando = World.Commando(origin, "COMMANDO_UTILITY_ALT_NAME");
+            var commando = World.Commando(World.Origin, "COMMANDO_UTILITY_ALT_NAME");
             Assert.Equal(typeof(EntityStates.Commando.SlideState), commando.skillLocator.utility.skillDef.activationState.stateType);
             Assert.True(commando.skillLocator.utility.ExecuteIfReady());
             Assert.True(commando.HasBuff(FMCBase.rollBuff));

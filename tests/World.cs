@@ -19,6 +19,7 @@ namespace CalraTec.Tests
     public static class World
     {
         public const float Step = 0.01f;
+        public static readonly Vector3 Origin = new Vector3(0, 1, 0);
         public static string Log;
 
         /// <summary>Writes the config, then loads the plugin and the game's content, as the host does.</summary>
