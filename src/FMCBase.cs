@@ -85,12 +85,10 @@ namespace CalraTec
                 SoundAPI.SoundBanks.Add(array);
             }
 
-            using (System.IO.Stream iconstream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("CalraTec.Properties.skillicons"))
-            {
-                // The bundle stays loaded for the lifetime of the plugin, because skill icons are
-                // loaded from it later.
-                Icons = AssetBundle.LoadFromStream(iconstream);
-            }
+            System.IO.Stream iconstream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("CalraTec.Properties.skillicons");
+            // The bundle, and the stream it reads from, stay open for the lifetime of the plugin,
+            // because skill icons are loaded from it later.
+            Icons = AssetBundle.LoadFromStream(iconstream);
             Debug.Log("MG asset setup complete.");
 
             // Order matters. The config must be bound before the prefabs, unlockables and skills

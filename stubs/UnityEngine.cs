@@ -221,17 +221,20 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
-        private HashSet<string> names;
+        private Stream stream;
 
-        /// <summary>The bundle is a list of asset names, one a line; each loads as a blank sprite.</summary>
-        public static AssetBundle LoadFromStream(Stream stream)
+        /// <summary>
+        /// The bundle is a list of asset names, one a line; each loads as a blank sprite. As in
+        /// Unity, assets are read from the stream when loaded, so it must stay open.
+        /// </summary>
+        public static AssetBundle LoadFromStream(Stream stream) => new AssetBundle { stream = stream };
+
+        public T LoadAsset<T>(string assetName) where T : Object, new()
         {
-            using (var reader = new StreamReader(stream))
-                return new AssetBundle { names = new HashSet<string>(reader.ReadToEnd().Split('\n').Select(s => s.Trim()).Where(s => s.Length > 0)) };
+            stream.Position = 0;
+            var names = new StreamReader(stream, System.Text.Encoding.UTF8, true, 1024, true).ReadToEnd().Split('\n').Select(s => s.Trim());
+            return typeof(T) == typeof(Sprite) && names.Contains(assetName) ? new T { name = assetName } : null;
         }
-
-        public T LoadAsset<T>(string assetName) where T : Object, new() =>
-            typeof(T) == typeof(Sprite) && names.Contains(assetName) ? new T { name = assetName } : null;
     }
 
     public static class Debug
