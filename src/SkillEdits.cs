@@ -169,7 +169,7 @@ namespace CalraTec
 					// s apart give a base span of 0.96 s.
 					FireBarrage.baseBulletCount = 12;
 					FireBarrage.baseDurationBetweenShots = 0.08f;
-					FireBarrage.damageCoefficient = 1f;
+					FireBarrage.damageCoefficient = 0.9f;
 					FireBarrage.spreadBloomValue = 0.90f;
 					FireBarrage.maxSpread = 2.0f;
 					FireBarrage.minSpread = 0.7f;

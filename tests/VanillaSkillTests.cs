@@ -64,6 +64,7 @@ namespace CalraTec.Tests
                 World.Run(1.5f);
             });
             Assert.Equal(12, bullets.Count);
+            Assert.All(bullets, b => Assert.Equal(0.9f * 12f, b.bullet.damage, 3));
             Assert.All(bullets.Zip(bullets.Skip(1), (a, b) => b.time - a.time), gap => Assert.InRange(gap, 0.08f - World.Step, 0.08f + World.Step));
             Assert.Equal(7.5f, barrage.skillDef.baseRechargeInterval);
             Assert.StartsWith("<style=cIsDamage>Stunning</style>. Fire repeatedly for <style=cIsDamage>12x90% damage</style>", barrage.skillDef.skillDescriptionToken);
