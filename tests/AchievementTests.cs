@@ -123,7 +123,11 @@ namespace CalraTec.Tests
         public void MoreDakkaNeedsTwentyBulletsFromOneSuppressiveFire()
         {
             var body = Play();
+            var otherPlayer = World.Commando(World.Origin + new Vector3(50, 0, 0));
+            otherPlayer.baseAttackSpeed = 1.7f;
+            otherPlayer.RecalculateStats();
             Assert.True(body.skillLocator.special.ExecuteIfReady());
+            Assert.True(otherPlayer.skillLocator.special.ExecuteIfReady());
             World.Run(1.2f);
             Assert.False(Granted(FMCBase.SweepUnlockDef));
             body.baseAttackSpeed = 1.7f;

@@ -6,8 +6,8 @@ using UnityEngine;
 namespace CalraTec.Achievements
 {
     /// <summary>
-    /// Grants its unlock when a barrage ends after at least twenty shots, counted by the barrage
-    /// state itself.
+    /// Grants its unlock when the local user's Commando ends a barrage after at least twenty
+    /// shots, counted by the barrage state itself.
     /// </summary>
     class SweepBarrageUnlock : ModdedUnlockable
     {
@@ -50,8 +50,9 @@ namespace CalraTec.Achievements
 
         public void CheckCount(On.EntityStates.Commando.CommandoWeapon.FireBarrage.orig_OnExit orig, EntityStates.Commando.CommandoWeapon.FireBarrage self)
         {
-            // Read on exit so bulletCount is the barrage's final total; exactly 20 qualifies.
-            if (self.bulletCount >= 20)
+            // Read on exit so bulletCount is the barrage's final total; exactly 20 qualifies. Only
+            // the local user's own Commando counts.
+            if (self.bulletCount >= 20 && meetsBodyRequirement && self.outer.commonComponents.characterBody == localUser.cachedBody)
             {
                 Grant();
             }
