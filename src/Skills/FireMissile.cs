@@ -89,8 +89,7 @@ namespace CalraTec.Skills
                 {
                     FireMissile m = new FireMissile();
                     m.remainingShots = remainingShots;
-                    if (firstMissile)
-                        m.firstMissile = false;
+                    m.firstMissile = false;
                     outer.SetNextState(m);
                 }
             }
