@@ -176,7 +176,7 @@ namespace CalraTec
 					orig(self);
 				};
 			}
-			if (FixGrenade.Value || StickyGrenades.Value)
+			if (FixGrenade.Value || StickyGrenades.Value || OldGrenade.Value)
 			{
 				// The grenade edits are made on the shared prefab and apply to every grenade
 				// thrown afterwards.
@@ -207,8 +207,8 @@ namespace CalraTec
 					stickyComponent.alignNormals = true;
 					stickyComponent.stickEvent = null;
 				}
-				// Inside this block at least one flag is on, so exactly one of the three branches
-				// writes the description. Only the branches with FixGrenade attach the keyword.
+				// At most one of the three branches writes the description; with only Old Grenade
+				// Physics on, none does. Only the branches with FixGrenade attach the keyword.
 				if (FixGrenade.Value && !StickyGrenades.Value)
                 {
 					grenade.skillDescriptionToken = "<style=cIsDamage>Scorching</style>. Throw a grenade that explodes for <style=cIsDamage>700% damage</style>. Can hold up to 2.";
@@ -223,8 +223,7 @@ namespace CalraTec
 					grenade.skillDescriptionToken = "<style=cIsDamage>Scorching</style>. Throw a grenade that sticks to enemies and explodes for <style=cIsDamage>700% damage</style>. Can hold up to 2.";
 					grenade.keywordTokens = new string[] { "KEYWORD_SHATTERING" };
 				}
-				// This block is nested in the grenade block, so it does nothing unless FixGrenade
-				// or StickyGrenades is on. Each run adds another modifier.
+				// Each run adds another modifier.
 				if (OldGrenade.Value)
                 {
 					PhysicsImpactSpeedModifier modifier = prefab.AddComponent<PhysicsImpactSpeedModifier>();
