@@ -392,8 +392,8 @@ namespace CalraTec
             else if (self && self.HasBuff(adrenaline)) //Passive
             {
                 // The multipliers act on stats that orig already computed. With a base move speed
-                // of 7, tier one gives 7.7 and tier two gives 8.4.
-                if (adrflag2)
+                // of 7, tier one gives 7.7 and tier two, at a quarter of this body's health, 8.4.
+                if (self.healthComponent.combinedHealthFraction <= 0.25f)
                 {
                     self.SetPropertyValue("moveSpeed", self.moveSpeed * 1.2f);
                     self.SetPropertyValue("attackSpeed", self.attackSpeed * 1.2f);
@@ -421,9 +421,9 @@ namespace CalraTec
                                 if (di.attacker.GetComponent<CharacterBody>().baseNameToken == "COMMANDO_BODY_NAME")
                                 {
                                     // Commando hits that carry the BonusToLowHealth flag lose that
-                                    // flag here and apply a 2.5 second scorch instead. Assigning
-                                    // Generic clears every other flag on the hit as well.
-                                    di.damageType = DamageType.Generic;
+                                    // flag here and apply a 2.5 second scorch instead. The hit's
+                                    // other flags stay.
+                                    di.damageType &= ~DamageType.BonusToLowHealth;
                                     self.GetComponent<CharacterBody>().AddTimedBuff(scorchDebuff, 2.5f, 1);
                                 }
                             }
@@ -460,8 +460,8 @@ namespace CalraTec
                         {
                             self.body.RemoveBuff(adrenaline);
                         }
-                        // adrflag2 is one static flag shared by every body. It marks the 25% tier,
-                        // which RecalculateStats reads to double the bonus from 10% to 20%.
+                        // adrflag2 is one static flag shared by every body. It marks the 25% tier
+                        // for the log; RecalculateStats reads each body's own health for it.
                         if (((self.combinedHealthFraction) <= 0.25f) && !(adrflag2))
                         {
                             adrflag2 = true;
