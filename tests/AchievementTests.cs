@@ -49,6 +49,7 @@ namespace CalraTec.Tests
             Assert.False(Granted(FMCBase.HeavyUnlockDef));
             Object.Destroy(Run.instance.gameObject);
             Play("frozenwall");
+            Assert.True(World.Commando(World.Origin + new Vector3(50, 0, 0)).skillLocator.primary.ExecuteIfReady());
             ChargeTeleporter();
             Assert.True(Granted(FMCBase.HeavyUnlockDef));
             Assert.Contains("CALRATEC_HEAVYTAPUNLOCK_ACHIEVEMENT_ID", user.userProfile.achievements);
@@ -86,6 +87,8 @@ namespace CalraTec.Tests
         {
             var body = Play();
             World.Enemy(World.Origin + new Vector3(0, 0, 10)).healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 1000f });
+            var otherPlayer = World.Commando(World.Origin + new Vector3(50, 0, 0));
+            World.Enemy(World.Origin + new Vector3(50, 0, 10), CommandoBody).healthComponent.TakeDamage(new DamageInfo { attacker = otherPlayer.gameObject, damage = 1000f });
             Assert.False(Granted(FMCBase.AdrUnlockDef));
             World.Enemy(World.Origin + new Vector3(0, 0, 10), CommandoBody).healthComponent.TakeDamage(new DamageInfo { attacker = body.gameObject, damage = 1000f });
             Assert.True(Granted(FMCBase.AdrUnlockDef));

@@ -8,8 +8,8 @@ using UnityEngine;
 namespace CalraTec.Achievements
 {
     /// <summary>
-    /// Granted when the mod's Commando body kills the base game's Commando. Every qualifying death
-    /// event in the game can trigger it.
+    /// Granted when the local user's Commando kills the base game's Commando, checked on every
+    /// death event in the game.
     /// </summary>
     internal class AdrenalineUnlock : ModdedUnlockable
     {
@@ -66,9 +66,8 @@ namespace CalraTec.Achievements
                         // different body from the mod's prefab checked below.
                         if (report.victimBodyIndex == BodyCatalog.FindBodyIndex("CommandoBody") && meetsBodyRequirement)
                         {
-                            // Bodies are compared by index, so any spawned instance of the mod's
-                            // prefab matches.
-                            if (BodyCatalog.FindBodyIndex(report.attackerBody) == BodyCatalog.FindBodyIndex(FMCBase.commandoBodyPrefab))
+                            // Only the local user's own body counts as the attacker.
+                            if (report.attackerBody == localUser.cachedBody && BodyCatalog.FindBodyIndex(report.attackerBody) == BodyCatalog.FindBodyIndex(FMCBase.commandoBodyPrefab))
                             {
                                 Grant();
                             }

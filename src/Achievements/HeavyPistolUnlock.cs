@@ -48,9 +48,8 @@ namespace CalraTec.Achievements
 
         private void PrimaryCheck(On.RoR2.CharacterBody.orig_OnSkillActivated orig, RoR2.CharacterBody self, RoR2.GenericSkill skill)
         {
-            // This matches any player-team body with the required index, not only the local
-            // user's.
-            bool conditionAMet = (self.bodyIndex == this.LookUpRequiredBodyIndex() && self.teamComponent.teamIndex == TeamIndex.Player); // check if character is a Commando
+            // Only the local user's own body counts; another player's primary does not.
+            bool conditionAMet = (self == localUser.cachedBody && self.bodyIndex == this.LookUpRequiredBodyIndex() && self.teamComponent.teamIndex == TeamIndex.Player); // check if character is a Commando
             if (conditionAMet)
             {
                 bool conditionBMet = (skill == self.skillLocator.primary); // Check if it's the primary
