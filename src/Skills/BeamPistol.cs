@@ -70,7 +70,9 @@ namespace CalraTec.Skills
             AddRecoil(-0.4f * HeavyPistol.recoilAmplitude, 0.8f * HeavyPistol.recoilAmplitude, -0.3f * HeavyPistol.recoilAmplitude, 0.3f * HeavyPistol.recoilAmplitude);
             // This crit roll is for the bullet only. The orb rolls its own crit separately.
             bool isCrit = Util.CheckRoll(this.critStat, base.characterBody.master);
-            if (base.isAuthority)
+            // The server runs this state for every player's body, a client's too, so it adds the
+            // orbs; the authority fires the bullet.
+            if (base.isAuthority || NetworkServer.active)
             {
                 // The 50 m world raycast only decides where the lightning starts. The bullet below
                 // still stops at maxRange, which is 30 m.
@@ -101,8 +103,7 @@ namespace CalraTec.Skills
                     {
                         lightningOrb.bouncedObjects.Add(base.characterBody.healthComponent);
                     }
-                    // Orbs are only added while a server is running. Without one, only the bullet
-                    // fires.
+                    // Orbs are only added on the server. A client's instance fires only the bullet.
                     if (NetworkServer.active)
                     {
                         HurtBox hurtBox = lightningOrb.PickNextTarget(raycastHit.point);
@@ -116,24 +117,25 @@ namespace CalraTec.Skills
                 }
                 // The bullet fires whether or not the raycast hit. It has zero spread, no falloff,
                 // a 0.8 radius, and a range of maxRange.
-                new BulletAttack
-                {
-                    owner = base.gameObject,
-                    weapon = base.gameObject,
-                    origin = aimRay.origin,
-                    aimVector = aimRay.direction,
-                    minSpread = 0f,
-                    maxSpread = 0f,
-                    damage = BeamPistol.damageC * damageStat,
-                    tracerEffectPrefab = plasmaTracer,
-                    muzzleName = targetMuzzle,
-                    hitEffectPrefab = hitEffectPrefab,
-                    isCrit = isCrit,
-                    radius = 0.8f,
-                    smartCollision = true,
-                    falloffModel = FalloffModel.None,
-                    maxDistance = maxRange
-                }.Fire();
+                if (base.isAuthority)
+                    new BulletAttack
+                    {
+                        owner = base.gameObject,
+                        weapon = base.gameObject,
+                        origin = aimRay.origin,
+                        aimVector = aimRay.direction,
+                        minSpread = 0f,
+                        maxSpread = 0f,
+                        damage = BeamPistol.damageC * damageStat,
+                        tracerEffectPrefab = plasmaTracer,
+                        muzzleName = targetMuzzle,
+                        hitEffectPrefab = hitEffectPrefab,
+                        isCrit = isCrit,
+                        radius = 0.8f,
+                        smartCollision = true,
+                        falloffModel = FalloffModel.None,
+                        maxDistance = maxRange
+                    }.Fire();
             }
         }
         public override void OnExit()
