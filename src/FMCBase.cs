@@ -28,7 +28,7 @@ namespace CalraTec
         public static BuffDef scorchDebuff, rollBuff, adrenaline;
 
         public static GameObject MicroMissile, MicroGhost, plasmaTracer, heavyTracer, sweepTracer, PlasmaOrbPF, GhostOrbPF;
-        public static bool adrflag1 = false;
+        public static bool hasAdrenaline = false;
         public static float DTSpeed = 1.19f;
         public static AssetBundle Icons;
         public static Material plasmaMaterial;
@@ -37,9 +37,9 @@ namespace CalraTec
         private static readonly Color shieldColor = new Color(0.9f, 0.8f, 0.3f);
         private static readonly Color adrenalineColor = new Color(0.6f, 0.3f, 0.25f);
 
-        public static UnityEvent idkMan, idkMan2;
+        public static UnityEvent targetFoundEvent, targetLostEvent;
 
-        public static bool shatterCheck = true, adrflag2 = false, bodyInit;
+        public static bool shatterCheck = true, adrenalineTierTwo = false, bodyInit;
         public static string[] stunKeyword;
         public static string modPrefix = $"@{nameof(CalraTec)}+skillicons";
 
@@ -450,26 +450,26 @@ namespace CalraTec
                         // only on a crossing of the 50% line and do not stack. For example, a
                         // health fraction of 0.40 without the buff adds it, and a fraction of 0.60
                         // with the buff removes it.
-                        adrflag1 = self.body.HasBuff(adrenaline);
-                        if (((self.combinedHealthFraction) <= 0.5f) && !(adrflag1))
+                        hasAdrenaline = self.body.HasBuff(adrenaline);
+                        if (((self.combinedHealthFraction) <= 0.5f) && !(hasAdrenaline))
                         {
                             self.body.AddBuff(adrenaline);
                             Debug.Log("Adrenaline activated.");
                         }
-                        if (((self.combinedHealthFraction) > 0.5f) && (adrflag1))
+                        if (((self.combinedHealthFraction) > 0.5f) && (hasAdrenaline))
                         {
                             self.body.RemoveBuff(adrenaline);
                         }
-                        // adrflag2 is one static flag shared by every body. It marks the 25% tier
-                        // for the log; RecalculateStats reads each body's own health for it.
-                        if (((self.combinedHealthFraction) <= 0.25f) && !(adrflag2))
+                        // adrenalineTierTwo is one static flag shared by every body. It marks the 25%
+                        // tier for the log; RecalculateStats reads each body's own health for it.
+                        if (((self.combinedHealthFraction) <= 0.25f) && !(adrenalineTierTwo))
                         {
-                            adrflag2 = true;
+                            adrenalineTierTwo = true;
                             Debug.Log("Adrenaline II activated.");
                         }
-                        if (((self.combinedHealthFraction) > 0.25f) && (adrflag2))
+                        if (((self.combinedHealthFraction) > 0.25f) && (adrenalineTierTwo))
                         {
-                            adrflag2 = false;
+                            adrenalineTierTwo = false;
                         }
                     }
                 }

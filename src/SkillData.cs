@@ -99,11 +99,11 @@ namespace CalraTec
 
             // Reuses the target found and target lost events from the lunar needle projectile's
             // finder, so this orb gets the same reactions on acquiring and losing a target.
-            idkMan = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound;
-            PlasmaOrbPF.GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound = idkMan;
+            targetFoundEvent = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound;
+            PlasmaOrbPF.GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound = targetFoundEvent;
 
-            idkMan2 = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost;
-            PlasmaOrbPF.GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost = idkMan2;
+            targetLostEvent = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost;
+            PlasmaOrbPF.GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost = targetLostEvent;
 
             // The ghost must be set before network registration, so that clients spawning the
             // projectile get this visual.
@@ -168,11 +168,11 @@ namespace CalraTec
                 MicroMissile.GetComponent<ProjectileDirectionalTargetFinder>().ignoreAir = false;
                 MicroMissile.GetComponent<ProjectileDirectionalTargetFinder>().flierAltitudeTolerance = Mathf.Infinity;
 
-                idkMan = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound;
-                MicroMissile.GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound = idkMan;
+                targetFoundEvent = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound;
+                MicroMissile.GetComponent<ProjectileDirectionalTargetFinder>().onNewTargetFound = targetFoundEvent;
 
-                idkMan2 = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost;
-                MicroMissile.GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost = idkMan2;
+                targetLostEvent = Resources.Load<GameObject>("prefabs/projectiles/LunarNeedleProjectile").GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost;
+                MicroMissile.GetComponent<ProjectileDirectionalTargetFinder>().onTargetLost = targetLostEvent;
             }
             // Registration and adding to projectilePrefabList both happen after all component
             // edits, so the registered prefab carries the final settings.
