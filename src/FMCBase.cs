@@ -51,7 +51,7 @@ namespace CalraTec
         internal static List<GameObject> projectilePrefabList = new List<GameObject>();
 
         public static GameObject commandoBodyPrefab;
-        public static UnlockableDef AdrUnlockDef, BeamUnlockDef, HeavyUnlockDef, MislUnlockDef, FlareUnlockDef, TriUnlockDef, SweepUnlockDef;
+        public static UnlockableDef AdrUnlockDef, BeamUnlockDef, HeavyUnlockDef, MislUnlockDef, FlareUnlockDef, OrbUnlockDef, SweepUnlockDef;
         #endregion
         #region Config
         public static ConfigFile FMConfig { get; set; }
@@ -340,7 +340,7 @@ namespace CalraTec
                 LanguageAPI.Add("CALRATEC_PLASMAORBUNLOCK_ACHIEVEMENT_NAME", "Commando: Judgement");
                 LanguageAPI.Add("CALRATEC_PLASMAORBUNLOCK_ACHIEVEMENT_DESC", "As Commando, complete Void Fields on Rainstorm or higher after looping at least once.");
                 LanguageAPI.Add("CALRATEC_PLASMAORBUNLOCK_UNLOCKABLE_NAME", "Judgement");
-                TriUnlockDef = Achievements.UnlockableSetup.AddUnlockable<PlasmaOrbUnlock>(true);
+                OrbUnlockDef = Achievements.UnlockableSetup.AddUnlockable<PlasmaOrbUnlock>(true);
             }
 
             if (ToggleSweepBarrage.Value)

@@ -621,7 +621,7 @@ namespace CalraTec
             def.stockToConsume = 1;
             LoadoutAPI.AddSkillDef(def);
             Array.Resize(ref SF.variants, SF.variants.Length + 1);
-            UnlockableDef unlock = TriUnlockDef;
+            UnlockableDef unlock = OrbUnlockDef;
             if (!ToggleAchievements.Value)
             {
                 unlock = null;

@@ -115,10 +115,10 @@ namespace CalraTec.Tests
         {
             Play("arena", 4);
             ArenaMissionController.BeatArena();
-            Assert.False(Granted(FMCBase.TriUnlockDef));
+            Assert.False(Granted(FMCBase.OrbUnlockDef));
             Run.instance.stageClearCount = 5;
             ArenaMissionController.BeatArena();
-            Assert.True(Granted(FMCBase.TriUnlockDef));
+            Assert.True(Granted(FMCBase.OrbUnlockDef));
             Assert.True(Choosable(user, "COMMANDO_SPECIAL_ALT2_NAME"));
         }
 
