@@ -28,7 +28,7 @@ namespace CalraTec
 		public static ConfigEntry<bool> RoundDamage { get; set; }
 		public static ConfigEntry<bool> RollStun { get; set; }
 
-		public static Vector3 roundtest = new Vector3(2, 2, 2);
+		public static Vector3 roundScale = new Vector3(2, 2, 2);
 		/// <summary>
 		/// Applies every enabled setting to the body's skills. Variants are taken by position:
 		/// primary 0, secondary 0 and 1, utility 0, special 0 and 1. Each call subscribes its hooks
@@ -54,9 +54,9 @@ namespace CalraTec
 				{
 					// The owner is matched by its instantiated object name, and the falloff model
 					// must be DefaultBullet. Both must hold.
-					bool isGrenadierCommando = self.owner.name == "CommandoBody(Clone)";
+					bool isCommando = self.owner.name == "CommandoBody(Clone)";
 					bool modelCheck = self.falloffModel == BulletAttack.FalloffModel.DefaultBullet;
-					if (isGrenadierCommando && modelCheck)
+					if (isCommando && modelCheck)
 					{
 						// These are set before orig so that this shot fires with 160 range and no
 						// minimum spread.
@@ -99,8 +99,8 @@ namespace CalraTec
 				{
 					// The projectile and its ghost get the same scale so that the visible round
 					// matches the one that hits.
-					round.transform.localScale = roundtest;
-					roundGhost.transform.localScale = roundtest;
+					round.transform.localScale = roundScale;
+					roundGhost.transform.localScale = roundScale;
 				}
 				ProjectileOverlapAttack component = round.GetComponent<ProjectileOverlapAttack>();
 				// 4/3 multiplies the base coefficient. 300% × 4/3 = 400%, which matches the
@@ -194,8 +194,7 @@ namespace CalraTec
 					ProjectileStickOnImpact stickyComponent = prefab.GetComponent<ProjectileStickOnImpact>();
 					// An existing component is reused so a second one is never added. Unity's null
 					// check treats a missing component as false.
-					bool newSticky = !stickyComponent;
-					if (newSticky)
+					if (!stickyComponent)
 					{
 						stickyComponent = prefab.AddComponent<ProjectileStickOnImpact>();
 					}
