@@ -15,9 +15,7 @@ namespace CalraTec
         {
             foreach (KeyValuePair<string, PluginInfo> pair in Chainloader.PluginInfos)
             {
-                string key = pair.Key;
-                PluginInfo value = pair.Value;
-                if (key == modinfo)
+                if (pair.Key == modinfo)
                 {
                     return true;
                 }
