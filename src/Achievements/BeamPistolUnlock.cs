@@ -63,14 +63,14 @@ namespace CalraTec.Achievements
             base.OnBodyRequirementBroken();
         }
 
-        private void BeamCheck(TeleporterInteraction teleCheck)
+        private void BeamCheck(TeleporterInteraction teleporter)
         {
             // isUserAlive requires the local user's body to be alive at the moment of the charge.
-            bool conditionAMet = Run.instance.stageClearCount == 4 && isUserAlive && Run.instance.difficultyCoefficient >= 1f; // Check run conditions
-            if (conditionAMet)
+            bool runConditionsMet = Run.instance.stageClearCount == 4 && isUserAlive && Run.instance.difficultyCoefficient >= 1f; // Check run conditions
+            if (runConditionsMet)
             {
-                bool conditionBMet = Run.instance.GetRunStopwatch() < timeRequirement; // Stopwatch check
-                if (conditionBMet)
+                bool beatTimeLimit = Run.instance.GetRunStopwatch() < timeRequirement; // Stopwatch check
+                if (beatTimeLimit)
                 {
                     achieveCheck = true;
                     Grant();

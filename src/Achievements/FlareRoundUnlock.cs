@@ -70,11 +70,11 @@ namespace CalraTec.Achievements
                 if (meetsBodyRequirement)
                 {
                     NetworkUser networkUser = self.sender.GetComponent<NetworkUser>();
-                    SceneDef sceneDefOfDevFinalStage = SceneCatalog.GetSceneDefFromSceneName("frozenwall");
+                    SceneDef frozenWallSceneDef = SceneCatalog.GetSceneDefFromSceneName("frozenwall");
                     // The sender must currently have a body, so messages sent while dead or with
                     // no body spawned do not count.
-                    bool condition = networkUser != null && self.text != null && self.sender != null && networkUser.GetCurrentBody() != null;
-                    if (condition && self.text == flameUnlockCode && SceneCatalog.mostRecentSceneDef == sceneDefOfDevFinalStage)
+                    bool senderHasBody = networkUser != null && self.text != null && self.sender != null && networkUser.GetCurrentBody() != null;
+                    if (senderHasBody && self.text == flameUnlockCode && SceneCatalog.mostRecentSceneDef == frozenWallSceneDef)
                     {
                         this.Grant();
                     }

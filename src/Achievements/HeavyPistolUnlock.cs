@@ -49,16 +49,16 @@ namespace CalraTec.Achievements
         private void PrimaryCheck(On.RoR2.CharacterBody.orig_OnSkillActivated orig, RoR2.CharacterBody self, RoR2.GenericSkill skill)
         {
             // Only the local user's own body counts; another player's primary does not.
-            bool conditionAMet = (self == localUser.cachedBody && self.bodyIndex == this.LookUpRequiredBodyIndex() && self.teamComponent.teamIndex == TeamIndex.Player); // check if character is a Commando
-            if (conditionAMet)
+            bool isLocalCommando = (self == localUser.cachedBody && self.bodyIndex == this.LookUpRequiredBodyIndex() && self.teamComponent.teamIndex == TeamIndex.Player); // check if character is a Commando
+            if (isLocalCommando)
             {
-                bool conditionBMet = (skill == self.skillLocator.primary); // Check if it's the primary
-                if (conditionBMet)
+                bool isPrimary = (skill == self.skillLocator.primary); // Check if it's the primary
+                if (isPrimary)
                 {
                     // The failure log fires only on the first activation, so it appears once per
                     // run.
-                    bool conditionCMet = (skillUseCount == 0); // Check if it's the first
-                    if (conditionCMet)
+                    bool isFirstUse = (skillUseCount == 0); // Check if it's the first
+                    if (isFirstUse)
                     {
                         Debug.Log("DEBUG: Tapped Out failed...");
                     }
@@ -77,15 +77,14 @@ namespace CalraTec.Achievements
                 // qualify.
                 if (Run.instance.GetType() == typeof(Run))
                 {
-                    SceneDef _scene;
-                    _scene = SceneCatalog.GetSceneDefForCurrentScene();
-                    if (_scene == null)
+                    SceneDef scene = SceneCatalog.GetSceneDefForCurrentScene();
+                    if (scene == null)
                     {
                         return;
                     }
                     // stageOrder is the scene's slot, not the number of stages cleared. A later
                     // visit to a slot-3 stage also qualifies if the count is still zero.
-                    if ((this.skillUseCount == 0) && (_scene.stageOrder == 3) && (this.meetsBodyRequirement))
+                    if ((this.skillUseCount == 0) && (scene.stageOrder == 3) && (this.meetsBodyRequirement))
                     {
                         this.Grant();
                     }
@@ -98,7 +97,7 @@ namespace CalraTec.Achievements
             this.skillUseCount = 0;
         }
 
-        private void OnTeleporterCharged(TeleporterInteraction lol)
+        private void OnTeleporterCharged(TeleporterInteraction teleporter)
         {
             if (this.meetsBodyRequirement)
             {

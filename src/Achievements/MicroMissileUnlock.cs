@@ -102,14 +102,14 @@ namespace CalraTec.Achievements
 
         private void UpdateInventory()
         {
-            Inventory inventory2 = null;
+            Inventory inventory = null;
             // With no cached master controller, null is passed on, which detaches the current
             // inventory.
             if (base.localUser.cachedMasterController)
             {
-                inventory2 = base.localUser.cachedMasterController.master.inventory;
+                inventory = base.localUser.cachedMasterController.master.inventory;
             }
-            SetCurrentInventory(inventory2);
+            SetCurrentInventory(inventory);
         }
 
         /// <summary>
@@ -118,16 +118,16 @@ namespace CalraTec.Achievements
         /// </summary>
         private void OnInventoryChanged()
         {
-            int FarleyCount = currentInventory.GetItemCount(RoR2Content.Items.Behemoth);
-            int LarkCount = currentInventory.GetItemCount(RoR2Content.Items.Missile);
-            int StickCount = currentInventory.GetItemCount(RoR2Content.Items.StickyBomb);
-            int RingCount = currentInventory.GetItemCount(RoR2Content.Items.FireRing);
-            int DeathCount = currentInventory.GetItemCount(RoR2Content.Items.ExplodeOnDeath);
-            int KillCount = currentInventory.GetItemCount(RoR2Content.Items.IgniteOnKill);
-            int FireCount = currentInventory.GetItemCount(RoR2Content.Items.Firework);
+            int BehemothCount = currentInventory.GetItemCount(RoR2Content.Items.Behemoth);
+            int MissileCount = currentInventory.GetItemCount(RoR2Content.Items.Missile);
+            int StickyBombCount = currentInventory.GetItemCount(RoR2Content.Items.StickyBomb);
+            int FireRingCount = currentInventory.GetItemCount(RoR2Content.Items.FireRing);
+            int ExplodeOnDeathCount = currentInventory.GetItemCount(RoR2Content.Items.ExplodeOnDeath);
+            int IgniteOnKillCount = currentInventory.GetItemCount(RoR2Content.Items.IgniteOnKill);
+            int FireworkCount = currentInventory.GetItemCount(RoR2Content.Items.Firework);
 
             // Item stacks are summed, so duplicates of one item each count toward the total.
-            if (this.requirement <= FarleyCount + LarkCount + StickCount + RingCount + DeathCount + KillCount + FireCount)
+            if (this.requirement <= BehemothCount + MissileCount + StickyBombCount + FireRingCount + ExplodeOnDeathCount + IgniteOnKillCount + FireworkCount)
             {
                 base.Grant();
             }

@@ -41,7 +41,7 @@ namespace CalraTec.Achievements
 
         private void ArenaCheck()
         {
-            bool conditionAMet = Run.instance.stageClearCount >= 5 && isUserAlive && Run.instance.difficultyCoefficient >= 1f;
+            bool runConditionsMet = Run.instance.stageClearCount >= 5 && isUserAlive && Run.instance.difficultyCoefficient >= 1f;
 
             if (Run.instance) 
             {
@@ -49,14 +49,14 @@ namespace CalraTec.Achievements
                 // qualify.
                 if(Run.instance.GetType() == typeof(Run))
                 {
-                    SceneDef _scene = SceneCatalog.GetSceneDefForCurrentScene();
+                    SceneDef scene = SceneCatalog.GetSceneDefForCurrentScene();
                     // A current scene missing from the catalog stops the check without a grant.
-                    if(_scene == null)
+                    if(scene == null)
                     {
                         return;
                     }
 
-                    if(meetsBodyRequirement && conditionAMet)
+                    if(meetsBodyRequirement && runConditionsMet)
                     {
                         Grant();
                     }
