@@ -33,8 +33,8 @@ namespace CalraTec.Skills
         /// </summary>
         public int pistol = 2;
 
-        public static float damageC = 1.5f;
-        public static float damageA = 0.25f;
+        public static float bulletDamageCoefficient = 1.5f;
+        public static float orbDamageCoefficient = 0.25f;
         public GameObject hitEffectPrefab = Resources.Load<GameObject>("prefabs/effects/impacteffects/LightningFlash");
         public static string attackSoundString = "Play_Commando_m1_plasma";
 
@@ -85,7 +85,7 @@ namespace CalraTec.Skills
                     {
                         attacker = gameObject,
                         inflictor = gameObject,
-                        damageValue = BeamPistol.damageA * damageStat,
+                        damageValue = BeamPistol.orbDamageCoefficient * damageStat,
                         procCoefficient = 0.2f,
                         origin = raycastHit.point,
                         teamIndex = chara.teamComponent.teamIndex,
@@ -126,7 +126,7 @@ namespace CalraTec.Skills
                         aimVector = aimRay.direction,
                         minSpread = 0f,
                         maxSpread = 0f,
-                        damage = BeamPistol.damageC * damageStat,
+                        damage = BeamPistol.bulletDamageCoefficient * damageStat,
                         tracerEffectPrefab = plasmaTracer,
                         muzzleName = targetMuzzle,
                         hitEffectPrefab = hitEffectPrefab,

@@ -52,21 +52,21 @@ namespace CalraTec.Skills
         {
             base.FixedUpdate();
             // This is the charge fraction: 0 at entry, 1 at full charge, and it never exceeds 1.
-            float pipSize = Mathf.Clamp01(base.fixedAge / this.maxChargeTime);
+            float chargeFraction = Mathf.Clamp01(base.fixedAge / this.maxChargeTime);
             // On the authority only, the shot fires on release after at least 0.1 s of charge, or
             // at totalDuration even while the key is still held.
             if (base.isAuthority && (base.fixedAge >= totalDuration || (!IsKeyDownAuthority() && base.fixedAge >= minChargeTime)))
             {
                 // Scale runs from 1 to 2 with charge. It is written to the shared prefabs, so it
                 // holds for every round spawned until the next release changes it.
-                Vector3 pipLocalScale = new Vector3(pipSize + 1f, pipSize + 1f, pipSize + 1f);
+                Vector3 roundScale = new Vector3(chargeFraction + 1f, chargeFraction + 1f, chargeFraction + 1f);
                 Debug.Log("Vector set.");
-                roundProjectile.transform.localScale = pipLocalScale;
+                roundProjectile.transform.localScale = roundScale;
                 Debug.Log("Round projectile modified.");
-                roundGhost.transform.localScale = pipLocalScale;
+                roundGhost.transform.localScale = roundScale;
                 Debug.Log("Round ghost modified.");
                 FireFMJ2 nextState = new FireFMJ2();
-                nextState.chargeModifier = pipSize;
+                nextState.chargeModifier = chargeFraction;
                 this.outer.SetNextState(nextState);
             }
         }

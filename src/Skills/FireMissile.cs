@@ -61,7 +61,7 @@ namespace CalraTec.Skills
         }
         protected virtual void PlayAnimation(float duration)
         {
-            if ((bool)(Object)GetModelAnimator())
+            if ((bool)GetModelAnimator())
             {
                 base.PlayAnimation("Gesture, Additive", "FireBarrage", "FireBarrage.playbackRate", duration);
                 base.PlayAnimation("Gesture, Override", "FireBarrage", "FireBarrage.playbackRate", duration);

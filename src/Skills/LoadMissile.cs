@@ -52,7 +52,7 @@ namespace CalraTec.Skills
 
             var pct = charge / (float)maxCharges;
             // Charges 0 to 4 give 1, 1, 2, 3 and 4 missiles, from the floor of the lerp.
-            var itemCount = Mathf.FloorToInt(Mathf.Lerp(minMissileCount, maxMissileCount, pct));
+            var missileCount = Mathf.FloorToInt(Mathf.Lerp(minMissileCount, maxMissileCount, pct));
 
             // The cue plays on each charge step, even at step 1 where the missile count stays the
             // same.
@@ -60,7 +60,7 @@ namespace CalraTec.Skills
             {
                 Util.PlaySound(EntityStates.Engi.EngiWeapon.ChargeGrenades.chargeStockSoundString,
                     gameObject, "engiM1_chargePercent",
-                    100 * ((itemCount - 1) / (float)maxMissileCount)
+                    100 * ((missileCount - 1) / (float)maxMissileCount)
                 );
             }
 
@@ -69,7 +69,7 @@ namespace CalraTec.Skills
             {
                 var fireMissileState = new FireMissile();
                 // Two missiles are added, so a barrage fires 3 to 6 missiles.
-                fireMissileState.remainingShots = itemCount + 2;
+                fireMissileState.remainingShots = missileCount + 2;
                 fireMissileState.firstMissile = true;
                 outer.SetNextState(fireMissileState);
             }
