@@ -187,13 +187,13 @@ namespace CalraTec
             PassiveDef.skillNameToken = "Collector";
             PassiveDef.icon = Icons.LoadAsset<Sprite>("Training");
 
-            SkillDef ADRENDef = ScriptableObject.CreateInstance<SkillDef>();
-            ADRENDef.activationState = new SerializableEntityStateType(typeof(BaseState));
-            ADRENDef.activationStateMachineName = "Weapon";
-            ADRENDef.skillDescriptionToken = "When below 50% health, gain <style=cIsDamage>10% of your current attack and move speed</style>. This effect <style=cIsDeath>doubles</style> at 25% health.";
-            ADRENDef.skillName = "FMC_PASSIVE_ADRENALINE";
-            ADRENDef.skillNameToken = "Second Wind";
-            ADRENDef.icon = Icons.LoadAsset<Sprite>("SecondWind");
+            SkillDef AdrenalineDef = ScriptableObject.CreateInstance<SkillDef>();
+            AdrenalineDef.activationState = new SerializableEntityStateType(typeof(BaseState));
+            AdrenalineDef.activationStateMachineName = "Weapon";
+            AdrenalineDef.skillDescriptionToken = "When below 50% health, gain <style=cIsDamage>10% of your current attack and move speed</style>. This effect <style=cIsDeath>doubles</style> at 25% health.";
+            AdrenalineDef.skillName = "FMC_PASSIVE_ADRENALINE";
+            AdrenalineDef.skillNameToken = "Second Wind";
+            AdrenalineDef.icon = Icons.LoadAsset<Sprite>("SecondWind");
 
             SkillFamily PassiveFamily = ScriptableObject.CreateInstance<SkillFamily>();
             // Variant 0 must stay the training passive, because both hooks find the passive slot
@@ -207,20 +207,20 @@ namespace CalraTec
             };
             // AdrUnlockDef is set in UnlockableSetup, so UnlockableSetup has to run before
             // SkillSetup.
-            UnlockableDef ADRenUnlockable = AdrUnlockDef;
+            UnlockableDef AdrenalineUnlockable = AdrUnlockDef;
             if (!ToggleAchievements.Value)
             {
-                ADRenUnlockable = null; //If achievements are disabled, the skill needs no unlock.
+                AdrenalineUnlockable = null; //If achievements are disabled, the skill needs no unlock.
             }
             PassiveFamily.variants[1] = new SkillFamily.Variant
             {
-                skillDef = ADRENDef,
-                unlockableDef = ADRenUnlockable,
-                viewableNode = new ViewablesCatalog.Node(ADRENDef.skillName, false, null)
+                skillDef = AdrenalineDef,
+                unlockableDef = AdrenalineUnlockable,
+                viewableNode = new ViewablesCatalog.Node(AdrenalineDef.skillName, false, null)
             };
 
             LoadoutAPI.AddSkillDef(PassiveDef);
-            LoadoutAPI.AddSkillDef(ADRENDef);
+            LoadoutAPI.AddSkillDef(AdrenalineDef);
             LoadoutAPI.AddSkillFamily(PassiveFamily);
 
             // The new GenericSkill has no family until this point. The family is written into the

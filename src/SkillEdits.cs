@@ -55,8 +55,8 @@ namespace CalraTec
 					// The owner is matched by its instantiated object name, and the falloff model
 					// must be DefaultBullet. Both must hold.
 					bool isCommando = self.owner.name == "CommandoBody(Clone)";
-					bool modelCheck = self.falloffModel == BulletAttack.FalloffModel.DefaultBullet;
-					if (isCommando && modelCheck)
+					bool isDefaultFalloff = self.falloffModel == BulletAttack.FalloffModel.DefaultBullet;
+					if (isCommando && isDefaultFalloff)
 					{
 						// These are set before orig so that this shot fires with 160 range and no
 						// minimum spread.
@@ -144,15 +144,15 @@ namespace CalraTec
 				{
 					ILCursor c = new ILCursor(il);
 					c.Emit(OpCodes.Ldarg_0);
-					c.EmitDelegate<Action<EntityStates.Commando.SlideState>>((del) =>
+					c.EmitDelegate<Action<EntityStates.Commando.SlideState>>((state) =>
 					{
 						// Outer and the body are checked first, so a state without a body adds no
 						// buff.
-						if (del.outer)
+						if (state.outer)
 						{
-							if (del.outer.commonComponents.characterBody)
+							if (state.outer.commonComponents.characterBody)
 							{
-								del.outer.commonComponents.characterBody.AddTimedBuff(rollBuff, 0.5f);
+								state.outer.commonComponents.characterBody.AddTimedBuff(rollBuff, 0.5f);
 							}
 						}
 					});
